@@ -1573,6 +1573,46 @@ namespace NorroRix.Network
 			}
 			return true;
 		}
+		public Datagram Read(out float[]    collection)
+		{
+			this.Read(out int count);
+			collection = new float[count];
+			for(int i = 0; i < count; ++i)
+			{
+				this.Read(out collection[i]);
+			}
+			return this;
+		}
+		public bool     Read(out float[]    collection, ref int readMaxLength)
+		{
+			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = new float[count];
+			for(int i = 0; i < count; ++i)
+			{
+				if(!this.Read(out collection[i], ref readMaxLength)) return false;
+			}
+			return true;
+		}
+		public Datagram Read(out double[]   collection)
+		{
+			this.Read(out int count);
+			collection = new double[count];
+			for(int i = 0; i < count; ++i)
+			{
+				this.Read(out collection[i]);
+			}
+			return this;
+		}
+		public bool     Read(out double[]   collection, ref int readMaxLength)
+		{
+			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = new double[count];
+			for(int i = 0; i < count; ++i)
+			{
+				if(!this.Read(out collection[i], ref readMaxLength)) return false;
+			}
+			return true;
+		}
 
 		//======================================================System.Collections.Generic============================================//
 
