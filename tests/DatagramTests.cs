@@ -79,7 +79,7 @@ namespace NorroRix.Network.Tests
                 new Plane(vector, -4), new Pose { position = vector, rotation = rotation });
             var rest = (new RangeInt { start = 3, length = 10 }, new Ray(vector, new Vector3 { z = 1 }), new Ray2D(new Vector2 { x = 1 }, new Vector2 { y = 1 }),
                 new Rect(1, 2, 30, 40), new RectInt(-1, -2, 3, 4), new Resolution { width = 1920, height = 1080 });
-            Color color = new Color { r = 0.3f, g = 0.6f, b = 1, a = 0 };
+            Color color = new Color { r = 0.25f, g = 0.6f, b = 1, a = 0 };
 
             Datagram datagram = new Datagram(1024);
             datagram.Write(values.Item1).Write(values.Item2).Write(values.Item3).Write(values.Item4).Write(values.Item5).Write(values.Item6).Write(values.Item7).Write(values.Item8).Write(values.Item9)
@@ -93,15 +93,7 @@ namespace NorroRix.Network.Tests
             Assert.Equal(values, (v2i, v2, v3i, v3, v4, q, bw, bw1, sphere));
             Assert.Equal(more, (bounds, boundsInt, c32, alphaKey, colorKey, mask, plane, pose));
             Assert.Equal(rest, (range, ray, ray2D, rect, rectInt, resolution));
-            Assert.Equal(new[] { color.r, color.g, color.b, color.a }, new[] { c.r, c.g, c.b, c.a }, new ToleranceComparer(0.5f / 255));
-        }
-
-        private class ToleranceComparer : IEqualityComparer<float>
-        {
-            private readonly float tolerance;
-            public ToleranceComparer(float tolerance) { this.tolerance = tolerance; }
-            public bool Equals(float a, float b) { return Math.Abs(a - b) <= tolerance; }
-            public int GetHashCode(float value) { return 0; }
+            Assert.All(new[] { (color.r, c.r), (color.g, c.g), (color.b, c.b), (color.a, c.a) }, channel => Assert.Equal(channel.Item1, channel.Item2, 0.5f / 255));
         }
 
         [Fact]

@@ -152,8 +152,7 @@ namespace UnityEngine.Networking
                 return false;
             }
             SendPacket(host, connection.peer, Disconnection);
-            host.connections.Remove(connectionId);
-            events.Enqueue((NetworkEventType.DisconnectEvent, hostId, connectionId, 0, null));
+            EndConnection(hostId, host, connectionId);
             return true;
         }
 
@@ -217,8 +216,7 @@ namespace UnityEngine.Networking
                 }
                 foreach (var (connectionId, connection) in host.connections.Where(pair => !pair.Value.connected && pair.Value.deadline < Environment.TickCount64).ToList())
                 {
-                    host.connections.Remove(connectionId);
-                    events.Enqueue((NetworkEventType.DisconnectEvent, hostId, connectionId, 0, null));
+                    EndConnection(hostId, host, connectionId);
                 }
             }
         }
@@ -252,9 +250,15 @@ namespace UnityEngine.Networking
             }
             else
             {
-                host.connections.Remove(connectionId);
-                events.Enqueue((NetworkEventType.DisconnectEvent, hostId, connectionId, 0, null));
+                EndConnection(hostId, host, connectionId);
             }
+        }
+
+        // Ends a connection, with a DisconnectEvent on this side.
+        private static void EndConnection(int hostId, Host host, int connectionId)
+        {
+            host.connections.Remove(connectionId);
+            events.Enqueue((NetworkEventType.DisconnectEvent, hostId, connectionId, 0, null));
         }
 
         private static int AddConnection(Host host, IPEndPoint peer, bool connected)
