@@ -1136,7 +1136,7 @@ namespace NorroRix.Network
 		public bool     Read(out string value, ref int readMaxLength)
 		{ value = null;
 		  if(!this.Read(out int length, ref readMaxLength)) return false;
-		  readMaxLength -= length; if(readMaxLength < 0) return false;
+		  readMaxLength -= length; if(length < 0 || readMaxLength < 0) return false;
 		  value = Encoding.UTF8.GetString(data, index, length); index += length; return true; }
 		public Datagram Read(out DateTime value)
 		{ this.Read(out long ticks); value = new DateTime(ticks); return this; }
@@ -1405,7 +1405,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out byte[]     collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new byte[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1425,7 +1425,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out char[]     collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new char[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1445,7 +1445,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out bool[]     collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new bool[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1465,7 +1465,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out short[]    collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new short[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1485,7 +1485,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out ushort[]   collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new ushort[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1505,7 +1505,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out int[]      collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new int[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1525,7 +1525,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out uint[]     collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new uint[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1545,7 +1545,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out long[]     collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new long[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1565,7 +1565,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out ulong[]    collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new ulong[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1585,7 +1585,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out float[]    collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new float[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1605,7 +1605,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out double[]   collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new double[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1628,7 +1628,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out string[]     collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new string[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1648,7 +1648,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out DateTime[]     collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new DateTime[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1671,7 +1671,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out Vector2Int[]   collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new Vector2Int[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1691,7 +1691,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out Vector2[]      collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new Vector2[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1711,7 +1711,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out Vector3Int[]   collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new Vector3Int[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1731,7 +1731,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out Vector3[]      collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new Vector3[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1751,7 +1751,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out Vector4[]      collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new Vector4[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1771,7 +1771,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out Quaternion[]   collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new Quaternion[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1791,7 +1791,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out BoneWeight[]   collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new BoneWeight[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1811,7 +1811,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out BoneWeight1[]  collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new BoneWeight1[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1831,7 +1831,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out BoundingSphere[] collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new BoundingSphere[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1851,7 +1851,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out Bounds[]       collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new Bounds[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1871,7 +1871,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out BoundsInt[]    collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new BoundsInt[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1891,7 +1891,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out Color[]        collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new Color[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1911,7 +1911,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out Color32[]      collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new Color32[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1931,7 +1931,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out GradientAlphaKey[] collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new GradientAlphaKey[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1951,7 +1951,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out GradientColorKey[] collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new GradientColorKey[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1971,7 +1971,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out Guid[]         collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new Guid[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -1991,7 +1991,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out LayerMask[]    collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new LayerMask[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -2011,7 +2011,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out Plane[]        collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new Plane[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -2031,7 +2031,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out Pose[]         collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new Pose[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -2051,7 +2051,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out RangeInt[]     collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new RangeInt[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -2071,7 +2071,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out Ray[]          collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new Ray[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -2091,7 +2091,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out Ray2D[]        collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new Ray2D[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -2111,7 +2111,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out Rect[]         collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new Rect[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -2131,7 +2131,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out RectInt[]      collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new RectInt[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -2151,7 +2151,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out Resolution[]   collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new Resolution[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -2171,7 +2171,7 @@ namespace NorroRix.Network
 		}
 		public bool     Read(out TimeSpan[]     collection, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new TimeSpan[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -2206,7 +2206,7 @@ namespace NorroRix.Network
 		/// <returns></returns>
 		public bool     Read<T>(out T[]     collection, ref int readMaxLength) where T : ISafelyReadable, new()
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new T[count];
 			for(int i = 0; i < count; ++i)
 			{
@@ -2240,7 +2240,7 @@ namespace NorroRix.Network
 		/// <returns></returns>
 		public bool     Read<T>(out T[]     collection, ISafelyReader<T> reader, ref int readMaxLength)
 		{
-			collection = null; if(!this.Read(out int count, ref readMaxLength)) return false;
+			collection = null; if(!this.Read(out int count, ref readMaxLength) || count < 0 || count > readMaxLength) return false;
 			collection = new T[count];
 			for(int i = 0; i < count; ++i)
 			{

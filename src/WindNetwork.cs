@@ -118,6 +118,7 @@ namespace NorroRix.Network
             if (error != 0)
             {
                 Debug.LogError($"NetworkTransport.Error:{error}");
+                NetworkTransport.RemoveHost(host);
                 // -1 signals a failed connection attempt instead of a packed id.
                 return -1;
             }
@@ -151,10 +152,18 @@ namespace NorroRix.Network
         public static void SendReliableFragmented(long id)
         {
             NetworkTransport.Send(HostFromID(id), ConnectionFromID(id), ReliableFragmentedChannel, SendDatagram, SendDatagram.index, out byte error);
+            if(error != 0)
+            {
+                Debug.Log(error);
+            }
         }
         public static void SendUnreliableFragmented(long id)
         {
             NetworkTransport.Send(HostFromID(id), ConnectionFromID(id), UnreliableFragmentedChannel, SendDatagram, SendDatagram.index, out byte error);
+            if(error != 0)
+            {
+                Debug.Log(error);
+            }
         }
 
         private void Update()

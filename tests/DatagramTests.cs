@@ -147,6 +147,14 @@ namespace NorroRix.Network.Tests
             Assert.False(datagram.Seek(collectionAt).Read(out long[] _, ref shortOfCollection));
             int shortOfNumber = 3;
             Assert.False(datagram.Reset().Read(out int _, ref shortOfNumber));
+
+            // A count or a string length that is negative or past the bytes there are.
+            int ofNegative = 4;
+            Assert.False(datagram.Reset().Write(-1).Reset().Read(out int[] _, ref ofNegative));
+            int ofHuge = 4;
+            Assert.False(datagram.Reset().Write(int.MaxValue).Reset().Read(out byte[] _, ref ofHuge));
+            int ofNegativeText = 4;
+            Assert.False(datagram.Reset().Write(-5).Reset().Read(out string _, ref ofNegativeText));
         }
 
         [Fact]

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using UnityEngine;
+using UnityEngine.Networking;
 using Xunit;
 
 namespace NorroRix.Network.Tests
@@ -196,7 +197,11 @@ namespace NorroRix.Network.Tests
         [Fact]
         public void FailedConnectionsGiveMinusOneOrEndInDisconnect()
         {
+            // The host that a failed attempt added is removed again; hosts are numbered in order.
+            int before = NetworkTransport.AddHost(new HostTopology(new ConnectionConfig(), 1));
+            NetworkTransport.RemoveHost(before);
             Assert.Equal(-1, WindNetwork.ConnectTo("no-such-host.invalid:7777"));
+            Assert.False(NetworkTransport.RemoveHost(before + 1));
             long client = WindNetwork.ConnectTo("127.0.0.1:" + FreePorts());
             hosts.Add(client);
             PlayFramesUntil(() => disconnected.Contains(client));
