@@ -111,10 +111,9 @@ namespace NorroRix.Network
             string[] splits = ip.Split(':');
             string url = splits[0];
             int.TryParse(splits[1], out int port);
-            int connection = -1;
             // Port 0 lets the transport choose any free local port for this client host.
             int host = NetworkTransport.AddHost(topology, 0);
-            connection = NetworkTransport.Connect(host, url, port, 0, out byte error);
+            int connection = NetworkTransport.Connect(host, url, port, 0, out byte error);
             if (error != 0)
             {
                 Debug.LogError($"NetworkTransport.Error:{error}");
