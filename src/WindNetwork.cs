@@ -103,7 +103,7 @@ namespace NorroRix.Network
         }
         public static string GetIPAddress(long id)
         {
-            NetworkTransport.GetConnectionInfo(HostFromID(id), ConnectionFromID(id), out string address, out int port, out NetworkID teamNetworkID, out NodeID node, out byte error);
+            NetworkTransport.GetConnectionInfo(HostFromID(id), ConnectionFromID(id), out string address, out int port, out NetworkID network, out NodeID node, out byte error);
             return address;
         }
         public static long ConnectTo(string ip)
